@@ -2,22 +2,16 @@ using Newtonsoft.Json;
 using Resto.Front.Api.Attributes;
 using Resto.Front.Api.Data.Assortment;
 using Resto.Front.Api.Data.Cheques;
-using Resto.Front.Api.Data.Color;
 using Resto.Front.Api.Data.Common;
-using Resto.Front.Api.Data.DataTransferObjects;
 using Resto.Front.Api.Data.Devices;
-using Resto.Front.Api.Data.Laws;
-using Resto.Front.Api.Data.License;
 using Resto.Front.Api.Data.Orders;
 using Resto.Front.Api.Data.Organization;
 using Resto.Front.Api.Data.Organization.Sections;
 using Resto.Front.Api.Data.Security;
 using Resto.Front.Api.Editors;
 using Resto.Front.Api.Editors.Stubs;
-using Resto.Front.Api.Exceptions;
 using Resto.Front.Api.Extensions;
 using Resto.Front.Api.UI;
-using Resto.Front.Api.V7;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -392,7 +386,7 @@ namespace Resto.Front.Api.NorneLio
                 return;
             }
             MenuItem menuItem = FromProduct(product);
-            Task<IntegrationResponse> t = TelroriaClient.SendItemRequestMessageToWebhookAsync(new MenuItemRequest() { products = [menuItem] }, TelroriaClient.bearerToken);
+            Task<List<IntegrationResponse>> t = TelroriaClient.SendItemRequestMessageToWebhookAsync(new MenuItemRequest() { products = [menuItem] }, TelroriaClient.bearerToken);
             var r = t.Result;
         }
 
@@ -412,7 +406,7 @@ namespace Resto.Front.Api.NorneLio
                         stoplist_new.Add(product);
                         MenuItem menuItem = FromProduct(product);
                         menuItem.price = 0;
-                        Task<IntegrationResponse> t = TelroriaClient.SendItemRequestMessageToWebhookAsync(new MenuItemRequest() { products = [menuItem] }, TelroriaClient.bearerToken);
+                        Task<List<IntegrationResponse>> t = TelroriaClient.SendItemRequestMessageToWebhookAsync(new MenuItemRequest() { products = [menuItem] }, TelroriaClient.bearerToken);
                         var r = t.Result;
                     }
                 };
@@ -422,7 +416,7 @@ namespace Resto.Front.Api.NorneLio
             {
                 if(stoplist_new.FirstOrDefault(a=> a.Id == item.Id) == null)
                 {
-                    Task<IntegrationResponse> t = TelroriaClient.SendItemRequestMessageToWebhookAsync(new MenuItemRequest() { products = [FromProduct(item)] }, TelroriaClient.bearerToken);
+                    Task<List<IntegrationResponse>> t = TelroriaClient.SendItemRequestMessageToWebhookAsync(new MenuItemRequest() { products = [FromProduct(item)] }, TelroriaClient.bearerToken);
                     var r = t.Result;
 
                 }

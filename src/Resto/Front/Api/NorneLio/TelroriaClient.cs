@@ -387,7 +387,7 @@ Encoding.UTF8,
         }
         /// <summary>
         /// Walks the category tree recursively and does nothing for an empty list. With Group, each
-        /// level is posted as its own group request. With All, the items of each group are sent
+        /// level is posted as its own group request. With Item, the items of each group are sent
         /// four at a time, in order, and drained from the group as they go.
         /// </summary>
         internal static async Task SendGroupAsync(List<MenuGroupWriteModel> data, Synctype type)
@@ -407,7 +407,7 @@ Encoding.UTF8,
             }
             foreach (var group in data)
             {
-                if (type == Synctype.All)
+                if (type == Synctype.Item)
                 {
                     if (group.items.Count > 0)
                     {

@@ -7,11 +7,9 @@ using Newtonsoft.Json.Converters;
 using Resto.Front.Api;
 using Resto.Front.Api.NorneLio.Properties;
 using Resto.Front.Api.Data.Assortment;
-using Resto.Front.Api.Data.Brd;
 using Resto.Front.Api.Data.Common;
 using Resto.Front.Api.Data.Organization;
 using Resto.Front.Api.Data.Organization.Sections;
-using Resto.Front.Api.Exceptions;
 using WebSocketSharp;
 using Formatting = Newtonsoft.Json.Formatting;
 

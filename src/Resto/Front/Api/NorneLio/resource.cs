@@ -4,7 +4,6 @@ using Resto.Front.Api.Data.Assortment;
 using Resto.Front.Api.Data.Organization;
  using System.Linq;
  using Resto.Front.Api.Data.Organization.Sections;
- using Resto.Front.Api.Exceptions;
  namespace Resto.Front.Api.NorneLio
 {
     public class MenuGroup

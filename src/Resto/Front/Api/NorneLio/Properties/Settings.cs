@@ -1,6 +1,5 @@
 using System;
 using System.CodeDom.Compiler;
-using Resto.Front.Api.Attributes.JetBrains;
 
 using Resto.Front.Api.NorneLio.Properties;
 
