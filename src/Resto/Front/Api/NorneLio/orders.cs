@@ -39,7 +39,7 @@ namespace Resto.Front.Api.NorneLio
         public Guid id { get; set; }
         public List<IikoOrderItem> items { get; set; }
         /// <summary>
-        /// Table number as text, in the same form ToTables produces.
+        /// Table id as text; an order whose text is no known table id gets no table.
         /// </summary>
         public string Table { get; set; }
         public bool isCash { get; set; }
