@@ -282,3 +282,25 @@ namespace Resto.Front.Api.Data.Orders
         public decimal Amount { get; set; }
     }
 }
+
+namespace Resto.Front.Api.Data.Cheques
+{
+    /// <summary>
+    /// What a plug-in adds to a cheque before it is printed.
+    /// </summary>
+    public class CashCheque
+    {
+    }
+}
+
+namespace Resto.Front.Api.Data.Common
+{
+    public record EntityChangedEventArgs<T>(T Entity);
+
+    /// <summary>
+    /// The value of a notification that carries none.
+    /// </summary>
+    public readonly struct VoidValue
+    {
+    }
+}

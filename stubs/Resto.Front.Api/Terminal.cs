@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Security.Authentication;
 using Resto.Front.Api.Data.Assortment;
-using Resto.Front.Api.Data.Cheques;
 using Resto.Front.Api.Data.Devices;
 using Resto.Front.Api.Data.Orders;
 using Resto.Front.Api.Data.Organization.Sections;
@@ -217,27 +216,5 @@ namespace Resto.Front.Api.Extensions
         public static IReadOnlyList<ISimpleModifier> GetSimpleModifiers(this IProduct product) => PluginContext.Operations.GetSimpleModifiers(product, null);
 
         public static IReadOnlyList<IGroupModifier> GetGroupModifiers(this IProduct product) => PluginContext.Operations.GetGroupModifiers(product, null);
-    }
-}
-
-namespace Resto.Front.Api.Data.Cheques
-{
-    /// <summary>
-    /// What a plug-in adds to a cheque before it is printed.
-    /// </summary>
-    public class CashCheque
-    {
-    }
-}
-
-namespace Resto.Front.Api.Data.Common
-{
-    public record EntityChangedEventArgs<T>(T Entity);
-
-    /// <summary>
-    /// The value of a notification that carries none.
-    /// </summary>
-    public readonly struct VoidValue
-    {
     }
 }
