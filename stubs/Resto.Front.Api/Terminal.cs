@@ -150,7 +150,7 @@ namespace Resto.Front.Api.Editors
 
         private OrderItem AddItem(IOrder order, OrderItem item)
         {
-            terminal.Orders.First(existing => existing.Id == order.Id).Items.Add(item);
+            ((Order)terminal.GetOrderById(order.Id)).Items.Add(item);
             return item;
         }
     }
