@@ -1,7 +1,8 @@
 // Stand-in for the online ordering service Telroria and its sign-in, on localhost only: a discovery
 // document, a token endpoint for the password and refresh grants, the four upload paths, and the
 // order socket at "/". Prints each request with its path and body; each line typed on standard
-// input goes to every open socket as one text message.
+// input goes to every open socket as one text message, except the line "expire", which lets every
+// token expire.
 using System.Collections.Concurrent;
 using System.Net.WebSockets;
 using System.Text;
@@ -40,14 +41,29 @@ public class TelroriaService
     /// </summary>
     public ConcurrentQueue<string> Messages { get; } = new();
     public int Connections => sockets.Count;
+    /// <summary>
+    /// While set, every request is dropped unanswered, as if the service were unreachable.
+    /// </summary>
+    public bool Down { get; set; }
 
     public static async Task Main(string[] args)
     {
         TelroriaService service = await StartAsync(args.Length > 0 ? int.Parse(args[0]) : 5080);
-        for (string line; (line = Console.ReadLine()) != null;)
+        // Standard input is read beside the service, so that Ctrl+C stops it at any time.
+        _ = Task.Run(async () =>
         {
-            await service.PushAsync(line);
-        }
+            for (string line; (line = Console.ReadLine()) != null;)
+            {
+                if (line == "expire")
+                {
+                    service.Expire();
+                }
+                else
+                {
+                    await service.PushAsync(line);
+                }
+            }
+        });
         await service.app.WaitForShutdownAsync();
     }
 
@@ -72,8 +88,27 @@ public class TelroriaService
         }
     }
 
+    /// <summary>
+    /// Lets every token expire: they are refused from now on, and the open sockets drop without a
+    /// close handshake.
+    /// </summary>
+    public void Expire()
+    {
+        accessTokens.Clear();
+        refreshTokens.Clear();
+        foreach (WebSocket socket in sockets.Keys)
+        {
+            socket.Abort();
+        }
+    }
+
     private async Task HandleAsync(HttpContext context)
     {
+        if (Down)
+        {
+            context.Abort();
+            return;
+        }
         HttpRequest request = context.Request;
         string body = await new StreamReader(request.Body).ReadToEndAsync();
         string self = $"{request.Scheme}://{request.Host}";
