@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json.Nodes;
+using System.Threading.Tasks;
 using Resto.Front.Api.Data.Assortment;
 using Resto.Front.Api.Data.Common;
 using Xunit;
@@ -56,6 +57,27 @@ public class MenuTests : PluginTest
         Assert.Equal(["Основной зал: 1 2 3", "Веранда: 10 11"],
             sections.Select(section => $"{section["name"]}: {string.Join(" ", section["tables"].AsArray().Select(table => (string)table["number"]))}"));
         Assert.Equal("41000000-0000-0000-0000-000000000010", (string)sections[1]["tables"][0]["id"]);
+    }
+
+    [Fact]
+    public async Task Uploads_that_keep_failing_end_and_are_logged()
+    {
+        // With no sections the answer lists nothing, which is no success.
+        Terminal.Sections.Clear();
+        await Task.Run(() => Press(3)).WaitAsync(TimeSpan.FromSeconds(20));
+        Service.Down = true;
+        try
+        {
+            await Task.Run(() => Press(4)).WaitAsync(TimeSpan.FromSeconds(20));
+            PluginContext.Notifications.ProductGroupChanged.Raise(new EntityChangedEventArgs<IProductGroup>(Terminal.Groups[0]));
+        }
+        finally
+        {
+            Service.Down = false;
+        }
+
+        Assert.Contains("HttpRequestException", LogText());
+        Assert.DoesNotContain("ERROR", LogText());
     }
 
     [Fact]

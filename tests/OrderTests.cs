@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Resto.Front.Api.Data.Orders;
@@ -34,7 +35,7 @@ public class OrderTests : PluginTest
                 Item("Цезарь", 1, modifier: "Сухарики", modifierAmount: 2),
                 Item("Стейк", 1, modifier: "Грибной соус"),
             } },
-            new { id = second, items = new[] { Item("Борщ", 0, comment: new string('щ', 300)), Item("Маргарита", 1), Item("Пицца 50/50", 1) } },
+            new { id = second, items = new[] { Item("Борщ", 0, comment: new string('щ', 300)), Item("Маргарита", 1), Item("Пицца 50/50", 2) } },
         });
 
         WaitFor(() => Service.Messages.Count == 2);
@@ -47,7 +48,8 @@ public class OrderTests : PluginTest
             string.Concat(item.Modifiers.Select(modifier => $" +{modifier.Amount} {modifier.Product.Name} {modifier.ProductGroup?.Name}"));
         Assert.Equal(["2 Маргарита 30 см False 14", "1 Цезарь  False  +2 Сухарики ", "1 Стейк  False  +1 Грибной соус Соусы"], orders[0].Items.Select(Describe));
         // An amount of 0 becomes 1 and a long comment is cut to 250 characters.
-        Assert.Equal(["1 Борщ  False 250", "1 Маргарита 25 см False ", "1 Пицца 50/50  True "], orders[1].Items.Select(Describe));
+        // A compound dish goes in once per unit of its amount.
+        Assert.Equal(["1 Борщ  False 250", "1 Маргарита 25 см False ", "1 Пицца 50/50  True ", "1 Пицца 50/50  True "], orders[1].Items.Select(Describe));
     }
 
     [Fact]
@@ -61,6 +63,23 @@ public class OrderTests : PluginTest
 
         WaitFor(() => Service.Messages.Count == 2);
         Assert.Equal(["Борщ", "Морс"], Terminal.Orders.Select(created => created.Items.Single().Product.Name));
+    }
+
+    [Fact]
+    public void After_the_socket_drops_with_its_token_expired_the_plugin_signs_in_again_and_orders_still_arrive()
+    {
+        string expired = TelroriaClient.bearerToken;
+        Service.Expire();
+
+        // Signed in again, and the new socket with the new token has finished opening.
+        WaitFor(() => TelroriaClient.bearerToken != expired && Service.Requests.Contains(("/?access_token=" + TelroriaClient.bearerToken, ""))
+            && Regex.Count(LogText(), "Connected Open") == 2);
+        Push(new object[] { new { id = Guid.NewGuid(), items = new[] { Item("Морс", 1) } } });
+        WaitFor(() => Service.Messages.Count == 1);
+        Assert.Equal(["Морс"], Terminal.Orders.Select(created => created.Items.Single().Product.Name));
+
+        Plugin.Dispose();
+        WaitFor(() => Service.Connections == 0);
     }
 
     [Fact]

@@ -34,6 +34,7 @@ namespace Resto.Front.Api.NorneLio
             {
                 subscriptions.Pop().Dispose();
             }
+            TelroriaClient.Socket?.Close();
         }
         public NorneLio()
         {
@@ -117,10 +118,11 @@ namespace Resto.Front.Api.NorneLio
                     apiSections.Add(new Section() { id = section.Id, name = section.Name, tables = section.Tables.ToList().ToTables() });
                 }
                 IntegrationResponse t = null;
+                int attempts = 0;
                 do
                 {
-                    t = TelroriaClient.SendTables(apiSections).FirstOrDefault();
-                } while (t?.IsSuccessfull != true);
+                    t = TelroriaClient.SendTables(apiSections)?.FirstOrDefault();
+                } while (t?.IsSuccessfull != true && ++attempts < 3);
             }
             catch (Exception ex)
             {
@@ -297,28 +299,31 @@ namespace Resto.Front.Api.NorneLio
                 }
                 if (product.Template != null)
                 {
-                    INewOrderCompoundItemStub compoundStub = session.AddOrderCompoundItem(product, orderr, orderr.Guests.FirstOrDefault(), null, OrderItemCourse.Unspecified);
-                    if (!string.IsNullOrEmpty(order_item.comment))
+                    for (int i = 0; i < order_item.amount; i++)
                     {
-                        session.ChangeOrderItemComment(order_item.comment, orderr, compoundStub);
-                    }
-                    if (order_item.modificators != null && order_item.modificators.Count > 0)
-                    {
-                        foreach (var mod in order_item.modificators)
+                        INewOrderCompoundItemStub compoundStub = session.AddOrderCompoundItem(product, orderr, orderr.Guests.FirstOrDefault(), null, OrderItemCourse.Unspecified);
+                        if (!string.IsNullOrEmpty(order_item.comment))
                         {
-                            ISimpleModifier modifier = product.GetSimpleModifiers().FirstOrDefault(a => a.Product.Id == mod.modificatorId);
-                            if (modifier != null)
+                            session.ChangeOrderItemComment(order_item.comment, orderr, compoundStub);
+                        }
+                        if (order_item.modificators != null && order_item.modificators.Count > 0)
+                        {
+                            foreach (var mod in order_item.modificators)
                             {
-                                session.AddOrderModifierItem(mod.amount, modifier.Product, null, orderr, compoundStub);
-
-                            }
-                            else
-                            {
-                                IGroupModifier groupModifier = product.GetGroupModifiers().FirstOrDefault(a => a.Items.Any(b => b.Product.Id == mod.modificatorId));
-                                if (groupModifier != null)
+                                ISimpleModifier modifier = product.GetSimpleModifiers().FirstOrDefault(a => a.Product.Id == mod.modificatorId);
+                                if (modifier != null)
                                 {
-                                    IChildModifier childModifier = groupModifier.Items.FirstOrDefault(a => a.Product.Id == mod.modificatorId);
-                                    session.AddOrderModifierItem(mod.amount, childModifier.Product, groupModifier.ProductGroup, orderr, compoundStub);
+                                    session.AddOrderModifierItem(mod.amount, modifier.Product, null, orderr, compoundStub);
+
+                                }
+                                else
+                                {
+                                    IGroupModifier groupModifier = product.GetGroupModifiers().FirstOrDefault(a => a.Items.Any(b => b.Product.Id == mod.modificatorId));
+                                    if (groupModifier != null)
+                                    {
+                                        IChildModifier childModifier = groupModifier.Items.FirstOrDefault(a => a.Product.Id == mod.modificatorId);
+                                        session.AddOrderModifierItem(mod.amount, childModifier.Product, groupModifier.ProductGroup, orderr, compoundStub);
+                                    }
                                 }
                             }
                         }

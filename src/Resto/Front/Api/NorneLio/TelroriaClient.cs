@@ -38,6 +38,11 @@ namespace Resto.Front.Api.NorneLio
         public static string bearerToken;
         static string refreshToken;
 
+        /// <summary>
+        /// The socket opened last, by the start or by a reconnect; the plug-in closes it when unloaded.
+        /// </summary>
+        public static WebSocket Socket;
+
         public static IOperationService Operations { get; set; }
 
         /// <summary>
@@ -174,10 +179,9 @@ namespace Resto.Front.Api.NorneLio
                 catch (Exception e)
                 {
                     PluginContext.Log.Info(e.ToString());
+                    return null;
                 }
             }
-            // When the send throws, response is still null and this line throws a
-            // NullReferenceException back to the caller.
             return JsonConvert.DeserializeObject<List<IntegrationResponse>>(response.Content.ReadAsStringAsync().Result);
         }
         public static List<IntegrationResponse> SendEmloyeesToWebhook(EmployeeRequest req, string token)
@@ -207,6 +211,7 @@ Encoding.UTF8,
                 catch (Exception e)
                 {
                     PluginContext.Log.Info(e.ToString());
+                    return null;
                 }
             }
             return JsonConvert.DeserializeObject<List<IntegrationResponse>>(response.Content.ReadAsStringAsync().Result);
@@ -259,6 +264,7 @@ Encoding.UTF8,
             try
             {
                 WebSocket ws = new WebSocket(Settings.Default.socket + "/?access_token=" + bearerToken);
+                Socket = ws;
                 // Twenty-minute wait time for the library's socket operations, such as ping and
                 // close.
                 ws.WaitTime = TimeSpan.FromMinutes(20);
@@ -285,9 +291,6 @@ Encoding.UTF8,
                             break;
                         }
                 }
-                // Connects before the handlers below are attached, so a message that arrives in
-                // the first moments after the connection opens is not handled.
-                TryToConnect(ws);
 
 
 
@@ -363,17 +366,18 @@ Encoding.UTF8,
                         PluginContext.Log.Error(ex.ToString());
                     }
                 };
+                TryToConnect(ws);
 
                 ws.OnClose += (sender, e) =>
                 {
                     PluginContext.Log.Info("OnClose - " + e.Reason + " " + e.Code);
                     PluginContext.Log.Error(e.ToString());
-                    // Reconnects only after an unclean close, reusing the same socket and the
-                    // token captured at startup. TryToConnect adds another OnOpen handler each
-                    // time it runs.
+                    // Reconnects only after an unclean close: signs in again and opens a new socket
+                    // with the new token, since the old one may have expired.
                     if (!e.WasClean)
                     {
-                        TryToConnect(ws);
+                        Autorize();
+                        StartSocket();
                     }
 
                 };
@@ -432,12 +436,12 @@ Encoding.UTF8,
 
         }
         /// <summary>
-        /// Sends all users again and again until the first reply reports success. There is no limit
-        /// and no delay, so it keeps blocking for as long as the server refuses.
+        /// Sends all users again until the first reply reports success, at most three times.
         /// </summary>
         internal static void SendUsers(IReadOnlyList<IUser> users)
         {
             var status = new IntegrationResponse();
+            int attempts = 0;
             do
             {
                 status = SendEmloyeesToWebhook(new EmployeeRequest()
@@ -449,8 +453,8 @@ Encoding.UTF8,
                         phone = a.CellPhone,
                         name = a.Name
                     }).ToList()
-                }, TelroriaClient.bearerToken).FirstOrDefault();
-            } while (status?.IsSuccessfull != true);
+                }, TelroriaClient.bearerToken)?.FirstOrDefault();
+            } while (status?.IsSuccessfull != true && ++attempts < 3);
         }
         /// <summary>
         /// Posts all table sections in one request. Returns null if the send throws.
