@@ -67,7 +67,7 @@ namespace Resto.Front.Api.NorneLio
                 subscriptions.Push(PluginContext.Notifications.ProductsRemainingAmountsChanged.Subscribe(this));
                 subscriptions.Push(PluginContext.Notifications.CashChequePrinting.Subscribe(cashChequePrinting));
 
-                TelroriaClient.Autorize();
+                TelroriaClient.Authorize();
                 WebSocket ws = TelroriaClient.StartSocket();
                 if (ws != null) {
                     subscriptions.Push(ws);
@@ -117,12 +117,12 @@ namespace Resto.Front.Api.NorneLio
                 {
                     apiSections.Add(new Section() { id = section.Id, name = section.Name, tables = section.Tables.ToList().ToTables() });
                 }
-                IntegrationResponse t = null;
+                IntegrationResponse reply = null;
                 int attempts = 0;
                 do
                 {
-                    t = TelroriaClient.SendTables(apiSections)?.FirstOrDefault();
-                } while (t?.IsSuccessfull != true && ++attempts < 3);
+                    reply = TelroriaClient.SendTables(apiSections)?.FirstOrDefault();
+                } while (reply?.IsSuccessfull != true && ++attempts < 3);
             }
             catch (Exception ex)
             {
@@ -136,9 +136,9 @@ namespace Resto.Front.Api.NorneLio
             {
                 IReadOnlyList<IUser> items = PluginContext.Operations.GetUsers();
                 while (items.Count > 0) {
-                    List<IUser> items_ = items.Take(items.Count > 10 ? 10 : items.Count).ToList();
+                    List<IUser> batch = items.Take(items.Count > 10 ? 10 : items.Count).ToList();
                     items = items.Skip(items.Count > 10 ? 10 : items.Count).ToList();
-                    TelroriaClient.SendUsers(items_);
+                    TelroriaClient.SendUsers(batch);
                 }
             }
             catch (Exception ex)
@@ -180,7 +180,7 @@ namespace Resto.Front.Api.NorneLio
                         description = item.Description,
                         description_foreign = item.DescriptionForeign,
                         expiration_time = item.ExpirationTime,
-                        food_value = new FootValue
+                        food_value = new FoodValue
                         {
                             caloricity = item.FoodValueCaloricity,
                             carbohydrate = item.FoodValueCarbohydrate,
@@ -270,8 +270,8 @@ namespace Resto.Front.Api.NorneLio
                 session.SetOrderType(PluginContext.Operations.GetOrderTypes().FirstOrDefault(a => a.OrderServiceType == OrderServiceTypes.DeliveryByCourier), orderStub);
             }
 
-            IOrder orderr = PluginContext.Operations.SubmitChanges(PluginContext.Operations.AuthenticateByPin("YOUR_PIN_HERE"), session).Get(orderStub);
-            if (orderr == null)
+            IOrder createdOrder = PluginContext.Operations.SubmitChanges(PluginContext.Operations.AuthenticateByPin("YOUR_PIN_HERE"), session).Get(orderStub);
+            if (createdOrder == null)
             {
                 throw new Exception("Ошибка при создании/модификации заказа");
             }
@@ -301,10 +301,10 @@ namespace Resto.Front.Api.NorneLio
                 {
                     for (int i = 0; i < order_item.amount; i++)
                     {
-                        INewOrderCompoundItemStub compoundStub = session.AddOrderCompoundItem(product, orderr, orderr.Guests.FirstOrDefault(), null, OrderItemCourse.Unspecified);
+                        INewOrderCompoundItemStub compoundStub = session.AddOrderCompoundItem(product, createdOrder, createdOrder.Guests.FirstOrDefault(), null, OrderItemCourse.Unspecified);
                         if (!string.IsNullOrEmpty(order_item.comment))
                         {
-                            session.ChangeOrderItemComment(order_item.comment, orderr, compoundStub);
+                            session.ChangeOrderItemComment(order_item.comment, createdOrder, compoundStub);
                         }
                         if (order_item.modificators != null && order_item.modificators.Count > 0)
                         {
@@ -313,7 +313,7 @@ namespace Resto.Front.Api.NorneLio
                                 ISimpleModifier modifier = product.GetSimpleModifiers().FirstOrDefault(a => a.Product.Id == mod.modificatorId);
                                 if (modifier != null)
                                 {
-                                    session.AddOrderModifierItem(mod.amount, modifier.Product, null, orderr, compoundStub);
+                                    session.AddOrderModifierItem(mod.amount, modifier.Product, null, createdOrder, compoundStub);
 
                                 }
                                 else
@@ -322,7 +322,7 @@ namespace Resto.Front.Api.NorneLio
                                     if (groupModifier != null)
                                     {
                                         IChildModifier childModifier = groupModifier.Items.FirstOrDefault(a => a.Product.Id == mod.modificatorId);
-                                        session.AddOrderModifierItem(mod.amount, childModifier.Product, groupModifier.ProductGroup, orderr, compoundStub);
+                                        session.AddOrderModifierItem(mod.amount, childModifier.Product, groupModifier.ProductGroup, createdOrder, compoundStub);
                                     }
                                 }
                             }
@@ -337,10 +337,10 @@ namespace Resto.Front.Api.NorneLio
                         size = PluginContext.Operations.GetProductSizeById(order_item.size.Value);
                     }
                     PluginContext.Log.InfoFormat("Creating product {1} with size {0}", size?.ToString(), product.Name);
-                    INewOrderProductItemStub productStub = session.AddOrderProductItem(order_item.amount, product, orderr, orderr.Guests.FirstOrDefault(), size, OrderItemCourse.Unspecified);
+                    INewOrderProductItemStub productStub = session.AddOrderProductItem(order_item.amount, product, createdOrder, createdOrder.Guests.FirstOrDefault(), size, OrderItemCourse.Unspecified);
                     if (!string.IsNullOrEmpty(order_item.comment))
                     {
-                        session.ChangeOrderItemComment(order_item.comment, orderr, productStub);
+                        session.ChangeOrderItemComment(order_item.comment, createdOrder, productStub);
                     }
                     if (order_item.modificators != null && order_item.modificators.Count > 0)
                     {
@@ -349,7 +349,7 @@ namespace Resto.Front.Api.NorneLio
                             ISimpleModifier modifier = product.GetSimpleModifiers().FirstOrDefault(a => a.Product.Id == mod.modificatorId);
                             if (modifier != null)
                             {
-                                session.AddOrderModifierItem(mod.amount, modifier.Product, null, orderr, productStub);
+                                session.AddOrderModifierItem(mod.amount, modifier.Product, null, createdOrder, productStub);
 
                             }
                             else
@@ -358,7 +358,7 @@ namespace Resto.Front.Api.NorneLio
                                 if(groupModifier != null)
                                 {
                                     IChildModifier childModifier = groupModifier.Items.FirstOrDefault(a => a.Product.Id == mod.modificatorId);
-                                    session.AddOrderModifierItem(mod.amount, childModifier.Product, groupModifier.ProductGroup, orderr, productStub);
+                                    session.AddOrderModifierItem(mod.amount, childModifier.Product, groupModifier.ProductGroup, createdOrder, productStub);
                                 }
                             }
                         }
@@ -366,7 +366,7 @@ namespace Resto.Front.Api.NorneLio
                 }
             }
             PluginContext.Operations.SubmitChanges(PluginContext.Operations.AuthenticateByPin("YOUR_PIN_HERE"), session);
-            return PluginContext.Operations.GetOrderById(orderr.Id);
+            return PluginContext.Operations.GetOrderById(createdOrder.Id);
         }
 
         public void OnNext(EntityChangedEventArgs<IProductGroup> value)
@@ -441,7 +441,7 @@ namespace Resto.Front.Api.NorneLio
                 description = product.Description,
                 description_foreign = product.DescriptionForeign,
                 expiration_time = product.ExpirationTime,
-                food_value = new FootValue
+                food_value = new FoodValue
                 {
                     caloricity = product.FoodValueCaloricity,
                     carbohydrate = product.FoodValueCarbohydrate,

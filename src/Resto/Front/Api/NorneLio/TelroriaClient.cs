@@ -33,7 +33,7 @@ namespace Resto.Front.Api.NorneLio
 
         /// <summary>
         /// Access token attached to every upload and to the socket address; it is set only by
-        /// Autorize.
+        /// Authorize.
         /// </summary>
         public static string bearerToken;
         static string refreshToken;
@@ -50,7 +50,7 @@ namespace Resto.Front.Api.NorneLio
         /// token for a second token pair, so the stored tokens always come from the refresh grant.
         /// On any failure the error is only logged and the old token values stay.
         /// </summary>
-        public static void Autorize()
+        public static void Authorize()
         {
             try
             {
@@ -78,7 +78,7 @@ namespace Resto.Front.Api.NorneLio
 
         /// <summary>
         /// Uses the password grant with the offline_access scope, which is what makes the server
-        /// issue the refresh token read in Autorize. The token endpoint is looked up from the
+        /// issue the refresh token read in Authorize. The token endpoint is looked up from the
         /// discovery document at the given address.
         /// </summary>
         public static async Task<string> RequestTokenFromAuthorizationServer(Uri uriAuthorizationServerUri, string username, string password)
@@ -184,7 +184,7 @@ namespace Resto.Front.Api.NorneLio
             }
             return JsonConvert.DeserializeObject<List<IntegrationResponse>>(response.Content.ReadAsStringAsync().Result);
         }
-        public static List<IntegrationResponse> SendEmloyeesToWebhook(EmployeeRequest req, string token)
+        public static List<IntegrationResponse> SendEmployeesToWebhook(EmployeeRequest req, string token)
         {
 
             string uriString = Settings.Default.server + "/api/Request/employee";
@@ -220,18 +220,18 @@ Encoding.UTF8,
         /// Posts one batch of menu items. It returns null when the send throws, and otherwise
         /// returns the parsed server reply.
         /// </summary>
-        public static async Task<List<IntegrationResponse>> SendItemRequestMessageToWebhookAsync(MenuItemRequest menuGroup, string token)
+        public static async Task<List<IntegrationResponse>> SendItemRequestMessageToWebhookAsync(MenuItemRequest itemRequest, string token)
         {
             string uriString = Settings.Default.server + "/api/Request/menuitem";
             HttpResponseMessage response = null;
             using (var httpClient = new HttpClient())
             {
                 httpClient.Timeout = TimeSpan.FromMinutes(30);
-                PluginContext.Log.Info(JsonConvert.SerializeObject(menuGroup));
+                PluginContext.Log.Info(JsonConvert.SerializeObject(itemRequest));
                 var request = new HttpRequestMessage(HttpMethod.Post, uriString)
                 {
                     Content = new StringContent(
-JsonConvert.SerializeObject(menuGroup, new JsonSerializerSettings
+JsonConvert.SerializeObject(itemRequest, new JsonSerializerSettings
 {
     NullValueHandling = NullValueHandling.Ignore
 }),
@@ -337,13 +337,13 @@ Encoding.UTF8,
                                     PluginContext.Log.Info(JsonConvert.SerializeObject(iOrder));
                                     IikoOrders.Add(jsonObject);
 
-                                    var thingsToSend = new ResponseType
+                                    var confirmation = new ResponseType
                                     {
                                         OrderId = jsonObject.id,
                                         Status = Status.Received,
                                         OrderNumber = iOrder.Number.ToString()
                                     };
-                                    result.Add(thingsToSend);
+                                    result.Add(confirmation);
                                 }
                                 catch (Exception ex)
                                 {
@@ -376,7 +376,7 @@ Encoding.UTF8,
                     // with the new token, since the old one may have expired.
                     if (!e.WasClean)
                     {
-                        Autorize();
+                        Authorize();
                         StartSocket();
                     }
 
@@ -419,13 +419,13 @@ Encoding.UTF8,
                         // left empty afterwards.
                         while (group.items.Count > 0)
                         {
-                            var req4 = new MenuItemRequest()
+                            var batch = new MenuItemRequest()
                             {
                                 language = "Ru",
                                 products = group.items.Take(group.items.Count > 4 ? 4 : group.items.Count).ToList()
                             };
                             group.items = group.items.Skip(group.items.Count > 4 ? 4 : group.items.Count).ToList();
-                            await TelroriaClient.SendItemRequestMessageToWebhookAsync(req4, TelroriaClient.bearerToken);
+                            await TelroriaClient.SendItemRequestMessageToWebhookAsync(batch, TelroriaClient.bearerToken);
 
                         }
                     }
@@ -444,7 +444,7 @@ Encoding.UTF8,
             int attempts = 0;
             do
             {
-                status = SendEmloyeesToWebhook(new EmployeeRequest()
+                status = SendEmployeesToWebhook(new EmployeeRequest()
                 {
                     employees = users.Select(a => new Employee()
                     {

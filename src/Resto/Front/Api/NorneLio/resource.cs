@@ -58,7 +58,7 @@ using Resto.Front.Api.Data.Organization;
         /// <summary>
         /// Internal, so the default Newtonsoft serializer leaves it out of the payload.
         /// </summary>
-        internal FootValue food_value { get; set; }
+        internal FoodValue food_value { get; set; }
         public bool image_exists { get; set; }
         /// <summary>
         /// Sizes are sent as the terminal's interface objects, so their JSON shape follows whatever
@@ -73,7 +73,7 @@ using Resto.Front.Api.Data.Organization;
         public string size { get; set; }
     }
     
-    internal class FootValue
+    internal class FoodValue
     {
         public decimal caloricity { get; set; }
         public decimal carbohydrate { get; set; }
