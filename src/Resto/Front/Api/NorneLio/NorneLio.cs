@@ -84,11 +84,11 @@ namespace Resto.Front.Api.NorneLio
             return null;
         }
 
-        public void ResendMenuGroups(ValueTuple<IViewManager, IReceiptPrinter> ctx)
+        public void ResendMenuGroups((IViewManager, IReceiptPrinter) ctx)
         {
             Task.Run(() => SendMenuAsync(Synctype.Group));
         }
-        public void ResendMenuItems(ValueTuple<IViewManager, IReceiptPrinter> ctx)
+        public void ResendMenuItems((IViewManager, IReceiptPrinter) ctx)
         {
             Task.Run(() => SendMenuAsync(Synctype.Item));
         }
@@ -107,7 +107,7 @@ namespace Resto.Front.Api.NorneLio
             }
         }
 
-        public void SendTables(ValueTuple<IViewManager, IReceiptPrinter> ctx)
+        public void SendTables((IViewManager, IReceiptPrinter) ctx)
         {
             try
             {
@@ -130,7 +130,7 @@ namespace Resto.Front.Api.NorneLio
             }
         }
 
-        public void SendUsers(ValueTuple<IViewManager, IReceiptPrinter> ctx)
+        public void SendUsers((IViewManager, IReceiptPrinter) ctx)
         {
             try
             {
@@ -167,7 +167,7 @@ namespace Resto.Front.Api.NorneLio
         private List<MenuItem> GetMenuProducts(IReadOnlyList<IProduct> products, Guid parent)
         {
             List<MenuItem> result = [];
-            foreach (Resto.Front.Api.Data.Assortment.IProduct item in products.Where(a => a.IsActive).Where(a => a.Type == ProductType.Dish).Where(a => !PluginContext.Operations.IsProductSellingRestricted(a)))
+            foreach (IProduct item in products.Where(a => a.IsActive).Where(a => a.Type == ProductType.Dish).Where(a => !PluginContext.Operations.IsProductSellingRestricted(a)))
             {
                 if (PluginContext.Operations.GetIncludedInMenuSectionsByProduct(item).Any(a => PluginContext.Operations.GetRestaurantSections().Contains(a)))
                 {
@@ -391,15 +391,14 @@ namespace Resto.Front.Api.NorneLio
                 return;
             }
             MenuItem menuItem = FromProduct(product);
-            Task<List<IntegrationResponse>> t = TelroriaClient.SendItemRequestMessageToWebhookAsync(new MenuItemRequest() { products = [menuItem] }, TelroriaClient.bearerToken);
-            var r = t.Result;
+            TelroriaClient.SendItemRequestMessageToWebhookAsync(new MenuItemRequest() { products = [menuItem] }, TelroriaClient.bearerToken).Wait();
         }
 
         private List<IProduct> stoplist = [];
 
         public void OnNext(VoidValue value)
         {
-            Dictionary<Resto.Front.Api.Data.Assortment.IProduct, decimal> remainings = PluginContext.Operations.GetProductsRemainingAmounts();
+            Dictionary<IProduct, decimal> remainings = PluginContext.Operations.GetProductsRemainingAmounts();
             List<IProduct> stoplist_new = [];
             if (remainings != null && remainings.Count > 0)
             {
@@ -411,8 +410,7 @@ namespace Resto.Front.Api.NorneLio
                         stoplist_new.Add(product);
                         MenuItem menuItem = FromProduct(product);
                         menuItem.price = 0;
-                        Task<List<IntegrationResponse>> t = TelroriaClient.SendItemRequestMessageToWebhookAsync(new MenuItemRequest() { products = [menuItem] }, TelroriaClient.bearerToken);
-                        var r = t.Result;
+                        TelroriaClient.SendItemRequestMessageToWebhookAsync(new MenuItemRequest() { products = [menuItem] }, TelroriaClient.bearerToken).Wait();
                     }
                 };
             }
@@ -421,8 +419,7 @@ namespace Resto.Front.Api.NorneLio
             {
                 if(stoplist_new.FirstOrDefault(a=> a.Id == item.Id) == null)
                 {
-                    Task<List<IntegrationResponse>> t = TelroriaClient.SendItemRequestMessageToWebhookAsync(new MenuItemRequest() { products = [FromProduct(item)] }, TelroriaClient.bearerToken);
-                    var r = t.Result;
+                    TelroriaClient.SendItemRequestMessageToWebhookAsync(new MenuItemRequest() { products = [FromProduct(item)] }, TelroriaClient.bearerToken).Wait();
 
                 }
             }
