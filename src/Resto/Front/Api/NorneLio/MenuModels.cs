@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Resto.Front.Api.Data.Assortment;
-using Resto.Front.Api.Data.Organization;
  using System.Linq;
  using Resto.Front.Api.Data.Organization.Sections;
  namespace Resto.Front.Api.NorneLio

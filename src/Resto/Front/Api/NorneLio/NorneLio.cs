@@ -5,7 +5,6 @@ using Resto.Front.Api.Data.Cheques;
 using Resto.Front.Api.Data.Common;
 using Resto.Front.Api.Data.Devices;
 using Resto.Front.Api.Data.Orders;
-using Resto.Front.Api.Data.Organization;
 using Resto.Front.Api.Data.Organization.Sections;
 using Resto.Front.Api.Data.Security;
 using Resto.Front.Api.Editors;
@@ -15,10 +14,8 @@ using Resto.Front.Api.UI;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net.Http;
 using System.Threading.Tasks;
 using WebSocketSharp;
-using System.Security.Cryptography;
 using Resto.Front.Api.NorneLio.Properties;
 
 namespace Resto.Front.Api.NorneLio

@@ -1,17 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Net.Http;
-using System.Net.Http.Headers;
-using Newtonsoft.Json;
-using Newtonsoft.Json.Converters;
-using Resto.Front.Api;
-using Resto.Front.Api.NorneLio.Properties;
-using Resto.Front.Api.Data.Assortment;
-using Resto.Front.Api.Data.Common;
-using Resto.Front.Api.Data.Organization;
-using Resto.Front.Api.Data.Organization.Sections;
-using WebSocketSharp;
-using Formatting = Newtonsoft.Json.Formatting;
 
 namespace Resto.Front.Api.NorneLio
 {

@@ -1,7 +1,4 @@
-using System;
 using System.CodeDom.Compiler;
-
-using Resto.Front.Api.NorneLio.Properties;
 
 namespace Resto.Front.Api.NorneLio.Properties {
     
